@@ -1,0 +1,30 @@
+<%@ Page Language="C#" %>
+<%@ Register TagPrefix="SpellChecker001" Namespace="KeywordsSpellChecker_CN" Assembly="KeywordsSpellChecker_CN" %>
+<%@ Register TagPrefix="SpellChecker003" Namespace="SearchPlusSolution" Assembly="SearchPlusSolution" %>
+<%-- Plays MOSS's search results page: its search box, its result statistics and the SearchPlus web parts. --%>
+<script runat="server">
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        // The search box posts the form; MOSS answers with the results page for that query.
+        string k = Request.Form["ctl00$SearchBox$InputKeywords"];
+        if (k != null) Response.Redirect("default.aspx?k=" + HttpUtility.UrlEncode(k));
+    }
+</script>
+<!DOCTYPE html>
+<html>
+<head>
+    <meta charset="utf-8" />
+    <title>Search</title>
+</head>
+<body>
+    <form id="aspnetForm" runat="server">
+        <input type="text" name="ctl00$SearchBox$InputKeywords" value="<%: Request.QueryString["k"] %>" />
+        <input type="submit" name="ctl00$SearchBox$Go" value="Search" />
+        <div id="SRST">Results 1-10 of about 2,345. Your search took 0.25 seconds.</div>
+        <SpellChecker001:KeywordsSpellChecker_CN runat="server" ID="SpellChecker001"
+            SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
+        <SpellChecker003:KeywordsSpellChecker_CN runat="server" ID="SpellChecker003"
+            SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
+    </form>
+</body>
+</html>

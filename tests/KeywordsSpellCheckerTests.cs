@@ -1,0 +1,37 @@
+using System.Data.SqlClient;
+using System.Net;
+using System.Text;
+using Xunit;
+
+namespace SearchPlus.Tests
+{
+    // Both "did you mean" web parts, 001 and 003, on the example site's search page.
+    public class KeywordsSpellCheckerTests
+    {
+        internal static string Get(string query)
+        {
+            using (var web = new WebClient { Encoding = Encoding.UTF8 })
+                return web.DownloadString("http://127.0.0.1:8080/default.aspx" + query);
+        }
+
+        [Fact]
+        public void BothWebPartsLinkEveryHomophoneOfTheQuery()
+        {
+            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "背景"), new SqlParameter("@numQueries", "20"));
+            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "北京"), new SqlParameter("@numQueries", "30"));
+
+            string page = Get("?k=北经");
+
+            string links = "<BR><B>您是否要查询： </b><a href='http://127.0.0.1/default.aspx?k=%e5%8c%97%e4%ba%ac'>北京</a>&nbsp;<a href='http://127.0.0.1/default.aspx?k=%e8%83%8c%e6%99%af'>背景</a>&nbsp;";
+            Assert.Contains(links, page);
+            Assert.Contains(links.Replace('\'', '"'), page);
+        }
+
+        [Fact]
+        public void NeitherWebPartWritesAnythingWithoutAQuery()
+        {
+            Assert.DoesNotContain("您是否要查询", Get(""));
+            Assert.DoesNotContain("您是否要查询", Get("?k=%20"));
+        }
+    }
+}
