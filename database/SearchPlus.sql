@@ -42,3 +42,15 @@ CREATE FUNCTION RootToWordPinYin(k text) RETURNS TABLE ("Word" text) AS $$
     SELECT Keyword FROM Keywords WHERE PinYin = ToPinYin($1) AND Keyword <> $1
     ORDER BY NumQueries DESC, Keyword
 $$ LANGUAGE sql STABLE;
+
+-- Autocomplete: the keywords that begin with k, most-queried first, each with its result count.
+CREATE FUNCTION GetSearchList(k text) RETURNS TABLE ("Keyword" text, "NumResults" integer) AS $$
+    SELECT Keyword, NumResults FROM Keywords WHERE starts_with(Keyword, $1)
+    ORDER BY NumQueries DESC, Keyword
+$$ LANGUAGE sql STABLE;
+
+-- The result count of a keyword as the results page's script cut it (" 1234"); a new keyword is added with its pinyin.
+CREATE FUNCTION SaveSearchResult(s text, c text) RETURNS void AS $$
+    INSERT INTO Keywords (Keyword, PinYin, NumResults) VALUES ($1, ToPinYin($1), trim($2)::integer)
+    ON CONFLICT (Keyword) DO UPDATE SET NumResults = EXCLUDED.NumResults
+$$ LANGUAGE sql;

@@ -1,6 +1,7 @@
 <%@ Page Language="C#" %>
 <%@ Register TagPrefix="SpellChecker001" Namespace="KeywordsSpellChecker_CN" Assembly="KeywordsSpellChecker_CN" %>
 <%@ Register TagPrefix="SpellChecker003" Namespace="SearchPlusSolution" Assembly="SearchPlusSolution" %>
+<%@ Register TagPrefix="SearchList" Namespace="SearchListWebPart" Assembly="SearchListWebPart" %>
 <%-- Plays MOSS's search results page: its search box, its result statistics and the SearchPlus web parts. --%>
 <script runat="server">
     protected void Page_Load(object sender, EventArgs e)
@@ -15,6 +16,10 @@
 <head>
     <meta charset="utf-8" />
     <title>Search</title>
+    <script>
+        // SearchListWebPart's script calls Internet Explorer's document.all.tags.
+        if (!document.all.tags) document.all.tags = function (name) { return document.getElementsByTagName(name); };
+    </script>
 </head>
 <body>
     <form id="aspnetForm" runat="server">
@@ -25,6 +30,9 @@
             SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
         <SpellChecker003:KeywordsSpellChecker_CN runat="server" ID="SpellChecker003"
             SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
+        <%-- SaveResultWebPart's script counts with a global i, which SearchListWebPart's script then sets for itself. --%>
+        <SearchList:SaveResultWebPart runat="server" ID="SaveResult" ServiceURL="SearchList.ashx" />
+        <SearchList:SearchListWebPart runat="server" ID="SearchList" ServiceURL="SearchList.ashx" />
     </form>
 </body>
 </html>

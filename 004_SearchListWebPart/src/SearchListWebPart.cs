@@ -104,7 +104,7 @@ namespace SearchListWebPart
             writer.Write(strRender);
         }
 
-        private static string EncodeJsString(string value)
+        internal static string EncodeJsString(string value)
         {
             if (value == null) return "";
             StringBuilder sb = new StringBuilder(value.Length);
