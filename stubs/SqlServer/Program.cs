@@ -216,8 +216,11 @@ static class Tds
             for (int i = 0; i < reader.FieldCount; i++)
             {
                 bool isNull = reader.IsDBNull(i);
-                if (sizes[i] == 8) { reply.Write((byte)(isNull ? 0 : 8)); if (!isNull) reply.Write(reader.GetInt64(i)); }
-                else if (sizes[i] == 4) { reply.Write((byte)(isNull ? 0 : 4)); if (!isNull) reply.Write(reader.GetInt32(i)); }
+                if (sizes[i] > 0)
+                {
+                    reply.Write((byte)(isNull ? 0 : sizes[i]));
+                    if (!isNull) reply.Write(BitConverter.GetBytes(Convert.ToInt64(reader.GetValue(i))), 0, sizes[i]);
+                }
                 else if (isNull) reply.Write((ushort)0xFFFF);
                 else
                 {
