@@ -1,4 +1,3 @@
-using System.Data.SqlClient;
 using System.Net;
 using System.Text;
 using Xunit;
@@ -17,8 +16,8 @@ namespace SearchPlus.Tests
         [Fact]
         public void BothWebPartsLinkEveryHomophoneOfTheQuery()
         {
-            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "背景"), new SqlParameter("@numQueries", "20"));
-            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "北京"), new SqlParameter("@numQueries", "30"));
+            SearchPlusDatabaseTests.Refresh("背景", "20");
+            SearchPlusDatabaseTests.Refresh("北京", "30");
 
             string page = Get("?k=北经");
 

@@ -1,4 +1,3 @@
-using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -19,8 +18,8 @@ namespace SearchPlus.Tests
         [Fact]
         public void ASavedResultCountShowsInTheNextList()
         {
-            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "北京"), new SqlParameter("@numQueries", "30"));
-            SearchPlusDatabaseTests.Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "北海"), new SqlParameter("@numQueries", "40"));
+            SearchPlusDatabaseTests.Refresh("北京", "30");
+            SearchPlusDatabaseTests.Refresh("北海", "40");
 
             Post("s", "s=北京##c= 1234");
 

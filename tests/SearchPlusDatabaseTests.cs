@@ -29,12 +29,14 @@ namespace SearchPlus.Tests
             return words;
         }
 
-        internal static void Call(string procedure, params SqlParameter[] parameters)
+        // Sets a keyword's query count in SearchPlus, as RefreshTopQueryKeywords does.
+        internal static void Refresh(string keyWords, string numQueries)
         {
             using (SqlConnection db = Open("SearchPlus"))
             {
-                var command = new SqlCommand(procedure, db) { CommandType = CommandType.StoredProcedure };
-                command.Parameters.AddRange(parameters);
+                var command = new SqlCommand("RefreshTopQueryKeywords", db) { CommandType = CommandType.StoredProcedure };
+                command.Parameters.AddWithValue("@keyWords", keyWords);
+                command.Parameters.AddWithValue("@numQueries", numQueries);
                 command.ExecuteNonQuery();
             }
         }
@@ -42,8 +44,8 @@ namespace SearchPlus.Tests
         [Fact]
         public void RootToWordPinYinFindsHomophonesMostQueriedFirst()
         {
-            Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "背景"), new SqlParameter("@numQueries", "20"));
-            Call("RefreshTopQueryKeywords", new SqlParameter("@keyWords", "北京"), new SqlParameter("@numQueries", "30"));
+            Refresh("背景", "20");
+            Refresh("北京", "30");
 
             Assert.Equal(new[] { "北京", "背景" }, RootToWordPinYin("SearchPlus", "Bei Jing"));
             Assert.Equal(new[] { "北京", "背景" }, RootToWordPinYin("SearchPlus", "北经"));
