@@ -1,4 +1,6 @@
+using System.Linq;
 using System.Net;
+using System.Net.NetworkInformation;
 using System.Text;
 using Xunit;
 
@@ -31,6 +33,35 @@ namespace SearchPlus.Tests
         {
             Assert.DoesNotContain("您是否要查询", Get(""));
             Assert.DoesNotContain("您是否要查询", Get("?k=%20"));
+        }
+
+        private static int StandInConnections()
+        {
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.LocalEndPoint.Port == 1433 && c.State == TcpState.Established);
+        }
+
+        private static void SearchPlus(string sql)
+        {
+            RefreshTopQueryKeywordsTests.Run("psql", "postgresql://searchplus:searchplus@127.0.0.1/SearchPlus -q -c \"" + sql + "\"");
+        }
+
+        [Fact]
+        public void BothWebPartsShowASqlErrorAndGiveTheirConnectionBack()
+        {
+            SearchPlus("ALTER FUNCTION RootToWordPinYin RENAME TO RootToWordPinYinGone");
+            try
+            {
+                int open = StandInConnections();
+                for (int n = 0; n < 3; n++)
+                    Assert.Contains("roottowordpinyin(k =&gt; text) does not exist", Get("?k=北京"));
+                // One pooled connection serves both parts on every page.
+                Assert.True(StandInConnections() - open <= 1);
+            }
+            finally
+            {
+                SearchPlus("ALTER FUNCTION RootToWordPinYinGone RENAME TO RootToWordPinYin");
+            }
         }
     }
 }

@@ -33,32 +33,34 @@ namespace KeywordsSpellChecker_CN
 
                 if (sCurQuery.Trim() != string.Empty)
                 {
-                    SqlConnection db = new SqlConnection(this._connectionString);
-                    db.Open();
-
-                    SqlCommand dbCmd = new SqlCommand("EXEC RootToWordPinYin @k", db);
-                    dbCmd.Parameters.AddWithValue("@k", sCurQuery);
-
-                    SqlDataReader sqlReader = dbCmd.ExecuteReader();
-
-                    // The heading is written only when at least one suggestion row exists.
-                    if (sqlReader.HasRows)
+                    using (SqlConnection db = new SqlConnection(this._connectionString))
                     {
-                        writer.Write("<BR><B>您是否要查询： </b>");
+                        db.Open();
 
-                        while (sqlReader.Read())
+                        SqlCommand dbCmd = new SqlCommand("EXEC RootToWordPinYin @k", db);
+                        dbCmd.Parameters.AddWithValue("@k", sCurQuery);
+
+                        SqlDataReader sqlReader = dbCmd.ExecuteReader();
+
+                        // The heading is written only when at least one suggestion row exists.
+                        if (sqlReader.HasRows)
                         {
-                            string sWord = sqlReader[0].ToString();
-                            // Only "k" is carried into the link, so any other query-string values
-                            // on the current page are left out.
-                            string sHref = "http://" + this.Page.Request.Url.Host + this.Page.Request.Url.AbsolutePath + "?k=" + HttpUtility.UrlEncode(sWord);
-                            // The word is URL-encoded inside the href, the whole href is
-                            // attribute-encoded, and the link text is HTML-encoded.
-                            writer.Write("<a href='" + HttpUtility.HtmlAttributeEncode(sHref) + "'>" + HttpUtility.HtmlEncode(sWord) + "</a>&nbsp;");
+                            writer.Write("<BR><B>您是否要查询： </b>");
+
+                            while (sqlReader.Read())
+                            {
+                                string sWord = sqlReader[0].ToString();
+                                // Only "k" is carried into the link, so any other query-string values
+                                // on the current page are left out.
+                                string sHref = "http://" + this.Page.Request.Url.Host + this.Page.Request.Url.AbsolutePath + "?k=" + HttpUtility.UrlEncode(sWord);
+                                // The word is URL-encoded inside the href, the whole href is
+                                // attribute-encoded, and the link text is HTML-encoded.
+                                writer.Write("<a href='" + HttpUtility.HtmlAttributeEncode(sHref) + "'>" + HttpUtility.HtmlEncode(sWord) + "</a>&nbsp;");
+                            }
                         }
+                        sqlReader.Close();
+                        db.Close();
                     }
-                    sqlReader.Close();
-                    db.Close();
                 }
             }
             catch (SqlException sqlEx)

@@ -55,33 +55,35 @@ namespace SearchPlusSolution
                     // A blank or whitespace-only query makes no database call.
                     if (query != null && !(query.Trim() == string.Empty))
                     {
-                        SqlConnection sqlconn = new SqlConnection();
-                        sqlconn.ConnectionString = _connectionString;
-                        sqlconn.Open();
-                        SqlCommand oSqlConnand = new SqlCommand("EXEC RootToWordPinYin @k", sqlconn);
-                        // The query is sent as a parameter rather than joined into the SQL text,
-                        // so quotes or brackets typed by the visitor cannot change the statement.
-                        oSqlConnand.Parameters.AddWithValue("@k", query);
-                        SqlDataReader myDataReader = oSqlConnand.ExecuteReader();
-
-                        // The heading is written only when at least one suggestion comes back.
-                        if (myDataReader.HasRows)
+                        using (SqlConnection sqlconn = new SqlConnection())
                         {
-                            writer.Write("<BR><B>您是否要查询： </b>");
-                            while (myDataReader.Read())
+                            sqlconn.ConnectionString = _connectionString;
+                            sqlconn.Open();
+                            SqlCommand oSqlConnand = new SqlCommand("EXEC RootToWordPinYin @k", sqlconn);
+                            // The query is sent as a parameter rather than joined into the SQL text,
+                            // so quotes or brackets typed by the visitor cannot change the statement.
+                            oSqlConnand.Parameters.AddWithValue("@k", query);
+                            SqlDataReader myDataReader = oSqlConnand.ExecuteReader();
+
+                            // The heading is written only when at least one suggestion comes back.
+                            if (myDataReader.HasRows)
                             {
-                                string suggestion = myDataReader[0].ToString();
-                                // The link keeps the current page path but carries only k, so any
-                                // other query-string parameters are dropped when the search
-                                // reruns.
-                                string href = "http://" + Page.Request.Url.Host + Page.Request.Url.AbsolutePath + "?k=" + HttpUtility.UrlEncode(suggestion);
-                                // The suggestion comes from the database and the host from the
-                                // request, so both are HTML-encoded before going into markup.
-                                writer.Write("<a href=\"" + HttpUtility.HtmlEncode(href) + "\">" + HttpUtility.HtmlEncode(suggestion) + "</a>&nbsp;");
+                                writer.Write("<BR><B>您是否要查询： </b>");
+                                while (myDataReader.Read())
+                                {
+                                    string suggestion = myDataReader[0].ToString();
+                                    // The link keeps the current page path but carries only k, so any
+                                    // other query-string parameters are dropped when the search
+                                    // reruns.
+                                    string href = "http://" + Page.Request.Url.Host + Page.Request.Url.AbsolutePath + "?k=" + HttpUtility.UrlEncode(suggestion);
+                                    // The suggestion comes from the database and the host from the
+                                    // request, so both are HTML-encoded before going into markup.
+                                    writer.Write("<a href=\"" + HttpUtility.HtmlEncode(href) + "\">" + HttpUtility.HtmlEncode(suggestion) + "</a>&nbsp;");
+                                }
                             }
+                            myDataReader.Close();
+                            sqlconn.Close();
                         }
-                        myDataReader.Close();
-                        sqlconn.Close();
                     }
                 }
             }
