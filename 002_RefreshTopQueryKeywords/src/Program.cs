@@ -22,9 +22,9 @@ namespace RefreshTopQueryKeywords
             try
             {
                 using (SPSite site = new SPSite(args[0]))
+                using (SPWeb web = site.OpenWeb())
                 {
                     GetTopQuery gtq = new GetTopQuery();
-                    SPWeb web = site.OpenWeb();
                     gtq.SiteGuid = site.ID;
                     // Overrides the class default of 100, so the top 200 queries are refreshed.
                     gtq.NumberOfResults = 200;

@@ -35,8 +35,11 @@ namespace Microsoft.SharePoint
         }
     }
 
-    public class SPWeb
+    public class SPWeb : IDisposable
     {
+        public void Dispose()
+        {
+        }
     }
 }
 
