@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SearchPlus.Tests
 {
-    // Both "did you mean" web parts, 001 and 003, on the example site's search page.
+    // Both "did you mean" web parts, KeywordsSpellChecker_CN and SearchPlusSolution, on the example site's search page.
     public class KeywordsSpellCheckerTests
     {
         internal static string Get(string query)
