@@ -29,7 +29,7 @@ namespace KeywordsSpellChecker_CN
             {
                 // Params also covers form, cookie and server variables. A missing "k" becomes
                 // empty, so nothing is rendered.
-                string sCurQuery = (this.Page.Request.Params["k"] ?? string.Empty).ToString();
+                string sCurQuery = this.Page.Request.Params["k"] ?? string.Empty;
 
                 if (sCurQuery.Trim() != string.Empty)
                 {

@@ -50,10 +50,10 @@ namespace SearchPlusSolution
             {
                 if (Page.Request.Params["k"] != null)
                 {
-                    string query = Page.Request.Params["k"].ToString();
+                    string query = Page.Request.Params["k"];
 
                     // A blank or whitespace-only query makes no database call.
-                    if (query != null && !(query.Trim() == string.Empty))
+                    if (query.Trim() != string.Empty)
                     {
                         using (SqlConnection sqlconn = new SqlConnection())
                         {
