@@ -46,11 +46,11 @@ namespace SearchListWebPart
                 }
                 else if (context.Request.QueryString["cmdtype"] == "s")
                 {
-                    int count = body.LastIndexOf("##c=");
+                    int separator = body.LastIndexOf("##c=");
                     SqlCommand com = new SqlCommand("SaveSearchResult", conn);
                     com.CommandType = CommandType.StoredProcedure;
-                    com.Parameters.Add(new SqlParameter("@s", body.Substring(2, count - 2)));
-                    com.Parameters.Add(new SqlParameter("@c", body.Substring(count + 4)));
+                    com.Parameters.Add(new SqlParameter("@s", body.Substring(2, separator - 2)));
+                    com.Parameters.Add(new SqlParameter("@c", body.Substring(separator + 4)));
                     com.ExecuteNonQuery();
                 }
             }

@@ -59,11 +59,11 @@ namespace SearchPlusSolution
                         {
                             sqlconn.ConnectionString = _connectionString;
                             sqlconn.Open();
-                            SqlCommand oSqlConnand = new SqlCommand("EXEC RootToWordPinYin @k", sqlconn);
+                            SqlCommand sqlCommand = new SqlCommand("EXEC RootToWordPinYin @k", sqlconn);
                             // The query is sent as a parameter rather than joined into the SQL text,
                             // so quotes or brackets typed by the visitor cannot change the statement.
-                            oSqlConnand.Parameters.AddWithValue("@k", query);
-                            SqlDataReader myDataReader = oSqlConnand.ExecuteReader();
+                            sqlCommand.Parameters.AddWithValue("@k", query);
+                            SqlDataReader myDataReader = sqlCommand.ExecuteReader();
 
                             // The heading is written only when at least one suggestion comes back.
                             if (myDataReader.HasRows)
