@@ -1,6 +1,6 @@
 <%@ Page Language="C#" %>
-<%@ Register TagPrefix="SpellChecker001" Namespace="KeywordsSpellChecker_CN" Assembly="KeywordsSpellChecker_CN" %>
-<%@ Register TagPrefix="SpellChecker003" Namespace="SearchPlusSolution" Assembly="SearchPlusSolution" %>
+<%@ Register TagPrefix="KeywordsSpellChecker" Namespace="KeywordsSpellChecker_CN" Assembly="KeywordsSpellChecker_CN" %>
+<%@ Register TagPrefix="SearchPlusSolution" Namespace="SearchPlusSolution" Assembly="SearchPlusSolution" %>
 <%@ Register TagPrefix="SearchList" Namespace="SearchListWebPart" Assembly="SearchListWebPart" %>
 <%-- Plays MOSS's search results page: its search box, its result statistics and the SearchPlus web parts. --%>
 <script runat="server">
@@ -26,9 +26,9 @@
         <input type="text" name="ctl00$SearchBox$InputKeywords" value="<%: Request.QueryString["k"] %>" />
         <input type="submit" name="ctl00$SearchBox$Go" value="Search" />
         <div id="SRST">Results 1-10 of about 2,345. Your search took 0.25 seconds.</div>
-        <SpellChecker001:KeywordsSpellChecker_CN runat="server" ID="SpellChecker001"
+        <KeywordsSpellChecker:KeywordsSpellChecker_CN runat="server" ID="KeywordsSpellChecker"
             SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
-        <SpellChecker003:KeywordsSpellChecker_CN runat="server" ID="SpellChecker003"
+        <SearchPlusSolution:KeywordsSpellChecker_CN runat="server" ID="SearchPlusSolution"
             SearchPlusConnectionString="server=127.0.0.1;database=SearchPlus;user id=searchplus;password=searchplus" />
         <%-- SaveResultWebPart's script counts with a global i, which SearchListWebPart's script then sets for itself. --%>
         <SearchList:SaveResultWebPart runat="server" ID="SaveResult" ServiceURL="SearchList.ashx" />

@@ -59,7 +59,7 @@ namespace Microsoft.SharePoint.WebPartPages
 
 namespace Microsoft.SharePoint.WebControls
 {
-    // Imported by the 004 web parts; nothing of it is called.
+    // Imported by the SearchListWebPart web parts; nothing of it is called.
     internal static class Namespace
     {
     }
